@@ -1,0 +1,154 @@
+using FatturaElettronicaCommon;
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Entity;
+using System.Data.Entity.ModelConfiguration.Conventions;
+using System.Data.SQLite;
+using System.Data.SQLite.EF6;
+using System.IO;
+
+namespace FatturaElettronicaDB
+{
+    public class BaseDbContext : DbContext
+    {
+        private string _dbConnectionString;
+
+        private string[] _dbSchema;
+
+        private string[] _dbConstraints;
+
+        private string _dbName;
+
+        private string[] _defaultDbSchema = new String[] { 
+            "CREATE TABLE Impostazioni (Id INTEGER PRIMARY KEY AUTOINCREMENT, Key TEXT NOT NULL, Value TEXT NOT NULL)"
+        };
+
+        private string[] _defaultDbConstraints = new String[] {
+            "CREATE UNIQUE INDEX IF NOT EXISTS impostazioni_key_index ON Impostazioni(Key)"
+        };
+
+        public BaseDbContext(DbConnection existingConnection, bool contextOwnsConnection, string dbName, string[] schemaUpdates, string[] constraintsUpdates) : base(existingConnection, contextOwnsConnection)
+        {
+            _dbName = dbName;
+            _dbConnectionString = existingConnection.ConnectionString;
+            _dbSchema = schemaUpdates;
+            _dbConstraints = constraintsUpdates;
+
+            createUpdateDatabase(dbName);
+        }
+
+        protected override void OnModelCreating(System.Data.Entity.DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
+            base.OnModelCreating(modelBuilder);
+        }
+
+        private void createUpdateDatabase(string dbName)
+        {
+            string _dbFullPath = Path.Combine(FatturaGlobal.DatabasePath, dbName);
+
+            int newDefaultDbVersion = 0;
+            int oldDefaultDbVersion = 0;
+            if (!File.Exists(_dbFullPath))
+                SQLiteConnection.CreateFile(_dbFullPath);
+            else
+            {
+                int.TryParse(GetImpostazione("defaultDbSchemaVersion"), out newDefaultDbVersion);
+                int.TryParse(GetImpostazione("dbSchemaVersion"), out oldDefaultDbVersion);
+            }
+            
+            if (newDefaultDbVersion < _defaultDbSchema.Length || oldDefaultDbVersion < _dbSchema.Length)
+            {
+                // effettua una copia del database prima di applicare modifiche
+                string backupFolder = Path.Combine(FatturaGlobal.DatabasePath, "Backup");
+                string backupFilename = String.Format("{0}.defv{1}dbv{2}", _dbName, newDefaultDbVersion, oldDefaultDbVersion);
+                Directory.CreateDirectory(backupFolder);
+                File.Copy(Path.Combine(FatturaGlobal.DatabasePath, _dbName), Path.Combine(backupFolder, backupFilename), true);
+            }
+
+            using (var conn = new SQLiteConnection(_dbConnectionString))
+            {
+                conn.Open();
+
+                for (int i = newDefaultDbVersion; i < _defaultDbSchema.Length; i++)
+                {
+                    var cmd = new SQLiteCommand(_defaultDbSchema[i], conn);
+                    cmd.ExecuteNonQuery();
+                }
+
+                foreach (var constr in _defaultDbConstraints)
+                {
+                    var cmd = new SQLiteCommand(constr, conn);
+                    cmd.ExecuteNonQuery();
+                }
+
+                for (int i = oldDefaultDbVersion; i < _dbSchema.Length; i++)
+                {
+                    var cmd = new SQLiteCommand(_dbSchema[i], conn);
+                    cmd.ExecuteNonQuery();
+                }
+
+                foreach (var constr in _dbConstraints)
+                {
+                    var cmd = new SQLiteCommand(constr, conn);
+                    cmd.ExecuteNonQuery();
+                }
+
+                conn.Close();
+            }
+
+            if (_defaultDbSchema.Length > newDefaultDbVersion)
+            {
+                SetImpostazione("defaultDbSchemaVersion", _defaultDbSchema.Length.ToString());
+            }
+
+            if (_dbSchema.Length > oldDefaultDbVersion)
+            {
+                SetImpostazione("dbSchemaVersion", _dbSchema.Length.ToString());
+            }
+        }
+
+        public string GetImpostazione(string key)
+        {
+            using (var conn = new SQLiteConnection(_dbConnectionString))
+            {
+                string val = null;
+
+                conn.Open();
+                SQLiteDataReader dataReader;
+
+                var cmd = new SQLiteCommand("SELECT Value FROM Impostazioni WHERE Key = @key", conn);
+                cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
+                dataReader = cmd.ExecuteReader();
+
+                if (dataReader != null && dataReader.Read())
+                {
+                    val = dataReader.GetString(0);
+                }
+
+                dataReader.Close();
+                conn.Close();
+
+                return val;
+            }                
+        }
+
+        public void SetImpostazione(string key, string value)
+        {
+            var sql = "INSERT OR REPLACE INTO Impostazioni(Key, Value) VALUES (@key, @value)";
+            
+            using (var conn = new SQLiteConnection(_dbConnectionString))
+            {
+                conn.Open();
+
+                var cmd = new SQLiteCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
+                cmd.Parameters.AddWithValue("@value", value ?? string.Empty);
+                cmd.ExecuteNonQuery();
+
+                conn.Close();
+            }
+        }
+    }
+}
