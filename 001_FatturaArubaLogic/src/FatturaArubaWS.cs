@@ -30,6 +30,9 @@ namespace FatturaArubaLogic
         public FatturaArubaWS()
         {
             _client = new HttpClient();
+            // FATTURA_ARUBA_AUTH_URL and FATTURA_ARUBA_WS_URL, when set, replace the two hosts.
+            _authUrl = Environment.GetEnvironmentVariable("FATTURA_ARUBA_AUTH_URL") ?? _authUrl;
+            _wsUrl = Environment.GetEnvironmentVariable("FATTURA_ARUBA_WS_URL") ?? _wsUrl;
             // Applies to every call, uploads included. A request that runs longer than 30 seconds
             // ends in an exception instead of a response.
             _client.Timeout = new TimeSpan(0, 0, 30);
