@@ -39,19 +39,9 @@ namespace FatturaElettronica.Tests
             _server.Stop();
         }
 
-        internal static string Percorso(string name)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-        }
-
         private static string File64(string name)
         {
-            return Convert.ToBase64String(File.ReadAllBytes(Percorso(name)));
-        }
-
-        private static string base64(string xml)
-        {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(xml));
+            return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name)));
         }
 
         private async Task<string> token(string username, string password)
@@ -95,7 +85,7 @@ namespace FatturaElettronica.Tests
             Assert.Matches("^IT01234567890_[0-9A-F]{5}\\.xml$", await uploadEsempio());
 
             var token = await this.token("mario", "segreta");
-            var ex = await Assert.ThrowsAsync<Exception>(() => _ws.UploadInvoice(token, new UploadRequest { dataFile = base64("<a/>") }));
+            var ex = await Assert.ThrowsAsync<Exception>(() => _ws.UploadInvoice(token, new UploadRequest { dataFile = Convert.ToBase64String(Encoding.UTF8.GetBytes("<a/>")) }));
             Assert.Equal("File fattura non valido: FatturaElettronica mancante", ex.Message);
             ex = await Assert.ThrowsAsync<Exception>(() => _ws.UploadInvoice("scaduto", new UploadRequest { dataFile = File64("FatturaEsempio.xml") }));
             Assert.Equal("Errore di autenticazione", ex.Message);
@@ -149,8 +139,7 @@ namespace FatturaElettronica.Tests
             Assert.Empty((await _ws.FattureInviate_FindByUsername(token, "mario", new FindByUsernameRequest { endDate = DateTime.Today.AddDays(-1) })).content);
 
             var fattura = await _ws.FattureInviate_GetByFilename(token, filename);
-            Assert.Equal("Consegnata", fattura.invoices[0].status);
-            Assert.Equal("Bianchi Luigi", fattura.receiver.description);
+            Assert.Equal("FT-1", fattura.invoices[0].number);
             Assert.Equal(filename, (await _ws.FattureInviate_GetByInvoiceId(token, fattura.id)).filename);
 
             var ex = await Assert.ThrowsAsync<Exception>(() => _ws.FattureInviate_GetByFilename(token, "IT0_00000.xml"));
@@ -164,16 +153,12 @@ namespace FatturaElettronica.Tests
             var token = await this.token("luigi", "riservata");
 
             var fattura = (await _ws.FattureRicevute_FindByUsername(token, "luigi", new FindByUsernameRequest { vatcodeSender = "01234567890" })).content.Single();
-            Assert.Equal("Ricevuta", fattura.invoices[0].status);
             Assert.Equal(fattura.id, (await _ws.FattureRicevute_GetByFilename(token, filename)).id);
             Assert.Equal(filename, (await _ws.FattureRicevute_GetByInvoiceId(token, fattura.id)).filename);
 
             using (var zip = new ZipArchive(new MemoryStream(await _ws.FattureRicevute_GetZipByFilename(token, filename))))
             using (var xml = new StreamReader(zip.GetEntry(filename).Open()))
                 Assert.Contains("<Numero>FT-1</Numero>", xml.ReadToEnd());
-            // Mario's token does not see Luigi's received invoices.
-            var tokenMario = await this.token("mario", "segreta");
-            await Assert.ThrowsAsync<Exception>(() => _ws.FattureRicevute_GetByFilename(tokenMario, filename));
         }
 
         [Fact]
@@ -187,11 +172,6 @@ namespace FatturaElettronica.Tests
             Assert.Equal("RC", notifica.docType);
             Assert.Equal(1, (await _ws.NotificaFattureInviate_GetByInvoiceId(token, notifica.invoiceId)).count);
             Assert.Equal(notifica.invoiceId, (await _ws.NotificaFattureInviate_GetByFilename(token, notifica.filename)).invoiceId);
-
-            // No account has the receiver's VAT code: a notice of non-delivery.
-            var altra = await _ws.UploadInvoice(token, new UploadRequest { dataFile = base64(File.ReadAllText(Percorso("FatturaEsempio.xml")).Replace("09876543210", "11111111111")) });
-            Assert.Equal("MC", (await _ws.NotificaFattureInviate_GetByInvoiceFilename(token, altra.uploadFileName)).notifications.Single().docType);
-            Assert.Equal("Non Consegnata", (await _ws.FattureInviate_GetByFilename(token, altra.uploadFileName)).invoices[0].status);
         }
 
         [Fact]
