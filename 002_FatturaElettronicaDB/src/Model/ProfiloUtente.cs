@@ -10,8 +10,6 @@ namespace FatturaElettronicaDB.Model
     [Table(Name = "ProfiloUtente")]
     public class ProfiloUtente
     {
-        private bool _isSalvato;
-
         // Properties
         [Column(Name = "Id", IsDbGenerated = true, IsPrimaryKey = true, DbType = "INTEGER")]
         [Key]
@@ -63,11 +61,11 @@ namespace FatturaElettronicaDB.Model
         /// True once the profile has been read from the database.
         /// </summary>
         [NotMapped]
-        public bool IsSalvato { get { return _isSalvato; } }
+        public bool IsSalvato { get; private set; }
 
         public void SetIsSalvato(bool isSalvato)
         {
-            _isSalvato = isSalvato;
+            IsSalvato = isSalvato;
         }
     }
 }
