@@ -54,6 +54,15 @@ namespace FatturaElettronica.Tests
             return (await _ws.UploadInvoice(await token("mario", "segreta"), new UploadRequest { dataFile = File64("FatturaEsempio.xml") })).uploadFileName;
         }
 
+        /// <summary>
+        /// A client whose service address has a path that the stand-in doesn't serve: it answers 404.
+        /// </summary>
+        private static FatturaArubaWS wsIndirizzoErrato()
+        {
+            Environment.SetEnvironmentVariable("FATTURA_ARUBA_WS_URL", Environment.GetEnvironmentVariable("FATTURA_ARUBA_WS_URL") + "/altro");
+            return new FatturaArubaWS();
+        }
+
         [Fact]
         public async Task Signin()
         {
@@ -90,6 +99,8 @@ namespace FatturaElettronica.Tests
             ex = await Assert.ThrowsAsync<Exception>(() => _ws.UploadInvoice("scaduto", new UploadRequest { dataFile = File64("FatturaEsempio.xml") }));
             Assert.Equal("Errore di autenticazione", ex.Message);
             Assert.Null(await _ws.UploadInvoice("", new UploadRequest()));
+            ex = await Assert.ThrowsAsync<Exception>(() => wsIndirizzoErrato().UploadInvoice(token, new UploadRequest { dataFile = File64("FatturaEsempio.xml") }));
+            Assert.Equal("Not Found", ex.Message);
         }
 
         [Fact]
@@ -102,6 +113,8 @@ namespace FatturaElettronica.Tests
 
             var ex = await Assert.ThrowsAsync<Exception>(() => _ws.UploadSignedInvoice(token, new UploadSignedRequest { dataFile = File64("FatturaEsempio.xml") }));
             Assert.Contains("il file non risulta firmato", ex.Message);
+            ex = await Assert.ThrowsAsync<Exception>(() => wsIndirizzoErrato().UploadSignedInvoice(token, new UploadSignedRequest { dataFile = File64("FatturaEsempio.xml.p7m") }));
+            Assert.Equal("Not Found", ex.Message);
         }
 
         [Fact]
@@ -159,6 +172,8 @@ namespace FatturaElettronica.Tests
             using (var zip = new ZipArchive(new MemoryStream(await _ws.FattureRicevute_GetZipByFilename(token, filename))))
             using (var xml = new StreamReader(zip.GetEntry(filename).Open()))
                 Assert.Contains("<Numero>FT-1</Numero>", xml.ReadToEnd());
+            var ex = await Assert.ThrowsAsync<Exception>(() => _ws.FattureRicevute_GetZipByFilename(token, "IT0_00000.xml"));
+            Assert.Equal("NotFound - Not Found - Exception: NotFound - Fattura non trovata", ex.Message);
         }
 
         [Fact]

@@ -57,6 +57,7 @@ namespace FatturaElettronica.Tests
             var riga = new FatturaMetadata(fattura, StatoFattura.Inviata, new List<FatturaMetadata> { invio });
             Assert.Equal("Scartata", riga.ValoreStato);
             Assert.True(riga.ErrorVisible && !riga.OkVisible && !riga.AlertVisible);
+            Assert.Empty(riga.Errori);
             Assert.Equal("Bianchi", riga.DenominazioneCliFor);
             Assert.Equal("02/12/2026 09:30:00", riga.DataInvioRicezione);
             Assert.Equal(2026, riga.Anno);

@@ -157,8 +157,8 @@ namespace FatturaArubaLogic
 
             var responseContentText = await response.Content.ReadAsStringAsync();
 
-            // Only 400 and 401 are turned into exceptions here. Every other status, success or
-            // not, falls through and its body is read as an UploadResponse.
+            // 400 and 401 have their own messages; any other status that is not a success is
+            // reported with the HTTP reason phrase. Only a success body is read as an UploadResponse.
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorUpload = JsonConvert.DeserializeObject<Error>(responseContentText, _jsonConvertSettings);
@@ -168,14 +168,18 @@ namespace FatturaArubaLogic
             {
                 throw new Exception("Errore di autenticazione");
             }
+            else if (!response.IsSuccessStatusCode)
+            {
+                throw new Exception(response.ReasonPhrase);
+            }
 
             var uploadResponse = JsonConvert.DeserializeObject<UploadResponse>(responseContentText, _jsonConvertSettings);
             return uploadResponse;
         }
 
         /// <summary>
-        /// Same flow as UploadInvoice, including the simulation switch and the 400/401 handling,
-        /// but it targets the uploadSigned endpoint.
+        /// Same flow as UploadInvoice, including the simulation switch and the handling of failed
+        /// statuses, but it targets the uploadSigned endpoint.
         /// </summary>
         public async Task<UploadResponse> UploadSignedInvoice(string token, UploadSignedRequest request)
         {
@@ -209,6 +213,10 @@ namespace FatturaArubaLogic
             {
                 throw new Exception("Errore di autenticazione");
             }
+            else if (!response.IsSuccessStatusCode)
+            {
+                throw new Exception(response.ReasonPhrase);
+            }
 
             var uploadResponse = JsonConvert.DeserializeObject<UploadResponse>(responseContentText, _jsonConvertSettings);
             return uploadResponse;
@@ -224,9 +232,9 @@ namespace FatturaArubaLogic
             if (string.IsNullOrEmpty(username)) return null;
 
             var uri = "/services/invoice/out/findByUsername";
-            // Built by concatenation: username goes into the query exactly as given, with no URL
-            // encoding. ToUrlParams output is appended straight after it.
-            var url = $"{_wsUrl}{uri}?username={username}{request.ToUrlParams()}";
+            // Built by concatenation: username is URL-encoded into the query. ToUrlParams output is
+            // appended straight after it.
+            var url = $"{_wsUrl}{uri}?username={System.Web.HttpUtility.UrlEncode(username)}{request.ToUrlParams()}";
 
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
@@ -346,7 +354,7 @@ namespace FatturaArubaLogic
             if (string.IsNullOrEmpty(username)) return null;
 
             var uri = "/services/invoice/in/findByUsername";
-            var url = $"{_wsUrl}{uri}?username={username}{request.ToUrlParams()}";
+            var url = $"{_wsUrl}{uri}?username={System.Web.HttpUtility.UrlEncode(username)}{request.ToUrlParams()}";
 
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
@@ -412,8 +420,8 @@ namespace FatturaArubaLogic
         }
 
         /// <summary>
-        /// No status check here: the body bytes are returned as received for any status code. A
-        /// non-success reply therefore yields the error body rather than an exception.
+        /// Returns the zip's bytes. A failed status ends in the same exception as the other look-ups,
+        /// rather than the error body being returned as the zip.
         /// </summary>
         public async Task<byte[]> FattureRicevute_GetZipByFilename(string token, string filename)
         {
@@ -426,6 +434,22 @@ namespace FatturaArubaLogic
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
             var response = await _client.GetAsync(url);
+
+            if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Created && response.StatusCode != HttpStatusCode.NoContent)
+            {
+                var responseContentText = await response.Content.ReadAsStringAsync();
+                try
+                {
+                    var error = JsonConvert.DeserializeObject<Error>(responseContentText, _jsonConvertSettings);
+                    throw new Exception($"{response.StatusCode} - {error.message}");
+                }
+                catch (Exception ex)
+                {
+                    while (ex.InnerException != null) ex = ex.InnerException;
+                    throw new Exception($"{response.StatusCode} - {response.ReasonPhrase} - Exception: {ex.Message}");
+                }
+            }
+
             var responseContent = await response.Content.ReadAsByteArrayAsync();
             return responseContent;
         }

@@ -24,6 +24,11 @@ namespace FatturaArubaLogic
             new KeyValuePair<string, string>("0082", "Si e' verificato un’errore in fase di recupero notifiche"),
             new KeyValuePair<string, string>("0092", "Errore generico schema xsd")
         };
+
+        /// <summary>
+        /// One generator for every draw: generators created within the same clock tick share a seed.
+        /// </summary>
+        static Random r = new Random();
             /// <summary>
             /// Returns either a file name with empty error fields, or an error pair with an empty
             /// file name. It never returns both.
@@ -81,13 +86,11 @@ namespace FatturaArubaLogic
         /// </summary>
         static bool correct()
         {
-            Random r = new Random();
             return r.Next(1, 100) > 30;
         }
 
         static KeyValuePair<string, string> getError()
         {
-            Random r = new Random();
             // The upper bound is exclusive, so idx stays within 0 to Count - 1.
             var idx = r.Next(0, Errors.Count);
             return Errors.ToArray()[idx];
@@ -99,7 +102,6 @@ namespace FatturaArubaLogic
         /// </summary>
         static string getHexCode()
         {
-            Random r = new Random();
             return r.Next(0x010000, 0xFFFFF).ToString("X");
         }
     }

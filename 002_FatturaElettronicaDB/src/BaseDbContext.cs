@@ -73,26 +73,26 @@ namespace FatturaElettronicaDB
 
                 for (int i = newDefaultDbVersion; i < _defaultDbSchema.Length; i++)
                 {
-                    var cmd = new SQLiteCommand(_defaultDbSchema[i], conn);
-                    cmd.ExecuteNonQuery();
+                    using (var cmd = new SQLiteCommand(_defaultDbSchema[i], conn))
+                        cmd.ExecuteNonQuery();
                 }
 
                 foreach (var constr in _defaultDbConstraints)
                 {
-                    var cmd = new SQLiteCommand(constr, conn);
-                    cmd.ExecuteNonQuery();
+                    using (var cmd = new SQLiteCommand(constr, conn))
+                        cmd.ExecuteNonQuery();
                 }
 
                 for (int i = oldDefaultDbVersion; i < _dbSchema.Length; i++)
                 {
-                    var cmd = new SQLiteCommand(_dbSchema[i], conn);
-                    cmd.ExecuteNonQuery();
+                    using (var cmd = new SQLiteCommand(_dbSchema[i], conn))
+                        cmd.ExecuteNonQuery();
                 }
 
                 foreach (var constr in _dbConstraints)
                 {
-                    var cmd = new SQLiteCommand(constr, conn);
-                    cmd.ExecuteNonQuery();
+                    using (var cmd = new SQLiteCommand(constr, conn))
+                        cmd.ExecuteNonQuery();
                 }
 
                 conn.Close();
@@ -118,16 +118,18 @@ namespace FatturaElettronicaDB
                 conn.Open();
                 SQLiteDataReader dataReader;
 
-                var cmd = new SQLiteCommand("SELECT Value FROM Impostazioni WHERE Key = @key", conn);
-                cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
-                dataReader = cmd.ExecuteReader();
-
-                if (dataReader != null && dataReader.Read())
+                using (var cmd = new SQLiteCommand("SELECT Value FROM Impostazioni WHERE Key = @key", conn))
                 {
-                    val = dataReader.GetString(0);
-                }
+                    cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
+                    dataReader = cmd.ExecuteReader();
 
-                dataReader.Close();
+                    if (dataReader != null && dataReader.Read())
+                    {
+                        val = dataReader.GetString(0);
+                    }
+
+                    dataReader.Close();
+                }
                 conn.Close();
 
                 return val;
@@ -142,10 +144,12 @@ namespace FatturaElettronicaDB
             {
                 conn.Open();
 
-                var cmd = new SQLiteCommand(sql, conn);
-                cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
-                cmd.Parameters.AddWithValue("@value", value ?? string.Empty);
-                cmd.ExecuteNonQuery();
+                using (var cmd = new SQLiteCommand(sql, conn))
+                {
+                    cmd.Parameters.AddWithValue("@key", key ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@value", value ?? string.Empty);
+                    cmd.ExecuteNonQuery();
+                }
 
                 conn.Close();
             }

@@ -425,6 +425,8 @@ namespace FatturaElettronicaLogic.Models
                 }
 
                 List<string> errori = new List<string>();
+                // Sent and received invoices are never validated: they have no errors to list.
+                if (_validResult == null) return errori;
                 foreach (var error in _validResult.Errors)
                 {
                     errori.Add(string.Format("Errore[{0}] - {1}: {2}", error.ErrorCode, error.PropertyName.Replace(".", " -> "), error.ErrorMessage));
@@ -478,17 +480,18 @@ namespace FatturaElettronicaLogic.Models
         }
 
         /// <summary>
-        /// Replaces the document and refreshes document type and attachment count from the first
-        /// body only, then revalidates, which updates the flags only while the state is DaInviare.
+        /// Replaces the document and refreshes document type and attachment count from this
+        /// instance's body, then revalidates, which updates the flags only while the state is DaInviare.
         /// </summary>
         public void SetFattura(Fattura fattura)
         {
             _fattura = fattura;
 
-            TipoDocumento = _fattura.FatturaElettronicaBody[0].DatiGenerali.DatiGeneraliDocumento.TipoDocumento;
-            AllegatiPresenti = _fattura.FatturaElettronicaBody[0].Allegati.Count > 0;
+            var tipoDocumento = _fattura.FatturaElettronicaBody[_bodyIndex].DatiGenerali.DatiGeneraliDocumento.TipoDocumento;
+            TipoDocumento = string.Format("({0}) {1}", tipoDocumento, FatturaGlobal.DescrizioneTipoDocumento(tipoDocumento));
+            AllegatiPresenti = _fattura.FatturaElettronicaBody[_bodyIndex].Allegati.Count > 0;
 
-            _numeroAllegati = _fattura.FatturaElettronicaBody[0].Allegati.Count;
+            _numeroAllegati = _fattura.FatturaElettronicaBody[_bodyIndex].Allegati.Count;
 
             validaFattura();
         }
