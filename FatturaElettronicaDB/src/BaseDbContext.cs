@@ -46,23 +46,23 @@ namespace FatturaElettronicaDB
 
         private void createUpdateDatabase(string dbName)
         {
-            string _dbFullPath = Path.Combine(FatturaGlobal.DatabasePath, dbName);
+            string dbFullPath = Path.Combine(FatturaGlobal.DatabasePath, dbName);
 
-            int newDefaultDbVersion = 0;
-            int oldDefaultDbVersion = 0;
-            if (!File.Exists(_dbFullPath))
-                SQLiteConnection.CreateFile(_dbFullPath);
+            int defaultDbVersion = 0;
+            int dbVersion = 0;
+            if (!File.Exists(dbFullPath))
+                SQLiteConnection.CreateFile(dbFullPath);
             else
             {
-                int.TryParse(GetImpostazione("defaultDbSchemaVersion"), out newDefaultDbVersion);
-                int.TryParse(GetImpostazione("dbSchemaVersion"), out oldDefaultDbVersion);
+                int.TryParse(GetImpostazione("defaultDbSchemaVersion"), out defaultDbVersion);
+                int.TryParse(GetImpostazione("dbSchemaVersion"), out dbVersion);
             }
             
-            if (newDefaultDbVersion < _defaultDbSchema.Length || oldDefaultDbVersion < _dbSchema.Length)
+            if (defaultDbVersion < _defaultDbSchema.Length || dbVersion < _dbSchema.Length)
             {
                 // effettua una copia del database prima di applicare modifiche
                 string backupFolder = Path.Combine(FatturaGlobal.DatabasePath, "Backup");
-                string backupFilename = String.Format("{0}.defv{1}dbv{2}", _dbName, newDefaultDbVersion, oldDefaultDbVersion);
+                string backupFilename = String.Format("{0}.defv{1}dbv{2}", _dbName, defaultDbVersion, dbVersion);
                 Directory.CreateDirectory(backupFolder);
                 File.Copy(Path.Combine(FatturaGlobal.DatabasePath, _dbName), Path.Combine(backupFolder, backupFilename), true);
             }
@@ -71,7 +71,7 @@ namespace FatturaElettronicaDB
             {
                 conn.Open();
 
-                for (int i = newDefaultDbVersion; i < _defaultDbSchema.Length; i++)
+                for (int i = defaultDbVersion; i < _defaultDbSchema.Length; i++)
                 {
                     using (var cmd = new SQLiteCommand(_defaultDbSchema[i], conn))
                         cmd.ExecuteNonQuery();
@@ -83,7 +83,7 @@ namespace FatturaElettronicaDB
                         cmd.ExecuteNonQuery();
                 }
 
-                for (int i = oldDefaultDbVersion; i < _dbSchema.Length; i++)
+                for (int i = dbVersion; i < _dbSchema.Length; i++)
                 {
                     using (var cmd = new SQLiteCommand(_dbSchema[i], conn))
                         cmd.ExecuteNonQuery();
@@ -98,12 +98,12 @@ namespace FatturaElettronicaDB
                 conn.Close();
             }
 
-            if (_defaultDbSchema.Length > newDefaultDbVersion)
+            if (_defaultDbSchema.Length > defaultDbVersion)
             {
                 SetImpostazione("defaultDbSchemaVersion", _defaultDbSchema.Length.ToString());
             }
 
-            if (_dbSchema.Length > oldDefaultDbVersion)
+            if (_dbSchema.Length > dbVersion)
             {
                 SetImpostazione("dbSchemaVersion", _dbSchema.Length.ToString());
             }

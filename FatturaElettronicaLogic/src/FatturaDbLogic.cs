@@ -102,10 +102,10 @@ namespace FatturaElettronicaLogic
         {
             using (GlobalDbContext dbContext = GlobalDbContext.Instance())
             {
-                ProfiloUtente contact = dbContext.ProfiliUtente.Find(profiloUtente.Id);
-                if (contact != null)
+                ProfiloUtente profilo = dbContext.ProfiliUtente.Find(profiloUtente.Id);
+                if (profilo != null)
                 {
-                    dbContext.ProfiliUtente.Remove(contact);
+                    dbContext.ProfiliUtente.Remove(profilo);
                 }
                 // SaveChanges runs even when the profile was not found, in which case it saves
                 // nothing.

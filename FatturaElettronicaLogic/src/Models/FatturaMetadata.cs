@@ -99,11 +99,11 @@ namespace FatturaElettronicaLogic.Models
             DataInvioRicezione = string.Empty;
             DataInvioRicezioneDT = DateTime.MinValue;
 
-            var descrModalitaPagamento = body.DatiGenerali.DatiGeneraliDocumento.TipoDocumento;
-            var descrDocumento = FatturaGlobal.DescrizioneTipoDocumento(descrModalitaPagamento);
+            var tipoDocumento = body.DatiGenerali.DatiGeneraliDocumento.TipoDocumento;
+            var descrDocumento = FatturaGlobal.DescrizioneTipoDocumento(tipoDocumento);
             // Shown as the code in brackets followed by its description, for example "(TD01) "
             // plus the text returned by DescrizioneTipoDocumento.
-            TipoDocumento = string.Format("({0}) {1}", descrModalitaPagamento, descrDocumento);
+            TipoDocumento = string.Format("({0}) {1}", tipoDocumento, descrDocumento);
 
 
             AllegatiPresenti = body.Allegati.Count > 0;
