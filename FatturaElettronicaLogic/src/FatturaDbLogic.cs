@@ -431,8 +431,9 @@ namespace FatturaElettronicaLogic
         public async Task<int> GetNumeroFattureInviate(string dbName, int anno)
         {
             this.switchDatabase(dbName);
-            // Invoices in status 4 or 2 are left out of the yearly count of sent invoices.
-            return await _dbUser.FattureInviate.Where(f => f.InvoiceDateAnno == anno && f.InvoiceStatus != 4 && f.InvoiceStatus != 2).CountAsync();
+            // Invoices in status Scartata or ErroreElaborazione are left out of the yearly count of
+            // sent invoices.
+            return await _dbUser.FattureInviate.Where(f => f.InvoiceDateAnno == anno && f.InvoiceStatus != (int)InvoiceStatus.Scartata && f.InvoiceStatus != (int)InvoiceStatus.ErroreElaborazione).CountAsync();
         }
 
         public async Task<NotificaArubaOut> GetNotificaFatturaInviata_ByFilenameNotifica(string dbName, string filename)
@@ -488,9 +489,9 @@ namespace FatturaElettronicaLogic
         public async Task<int> GetNumeroFattureRicevute(string dbName, int anno)
         {
             this.switchDatabase(dbName);
-            // Received invoices in status 4 are left out of the yearly count; unlike the sent
-            // count, status 2 still counts here.
-            return await _dbUser.FattureRicevute.Where(f => f.InvoiceDateAnno == anno && f.InvoiceStatus != 4).CountAsync();
+            // Received invoices in status Scartata are left out of the yearly count; unlike the sent
+            // count, ErroreElaborazione still counts here.
+            return await _dbUser.FattureRicevute.Where(f => f.InvoiceDateAnno == anno && f.InvoiceStatus != (int)InvoiceStatus.Scartata).CountAsync();
         }
 
         public async Task<NotificaArubaIn> GetNotificaFatturaRicevuta_ByFilenameNotifica(string dbName, string filename)
@@ -541,9 +542,9 @@ namespace FatturaElettronicaLogic
         {
             this.switchDatabase(dbName);
             // A number counts as a duplicate only for the same receiver VAT code. Invoices in
-            // status 4 or 9 are ignored, so those numbers can be reused.
+            // status Scartata or Rifiutata are ignored, so those numbers can be reused.
             return _dbUser.FattureInviate.Where(f => f.InvoiceNumber == numero && f.ReceiverVatCode == pivaCliente
-                    && f.InvoiceStatus != 4 && f.InvoiceStatus != 9).Count() > 0;
+                    && f.InvoiceStatus != (int)InvoiceStatus.Scartata && f.InvoiceStatus != (int)InvoiceStatus.Rifiutata).Count() > 0;
         }
 
         #endregion
