@@ -263,7 +263,7 @@ namespace FatturaArubaLogic
                 }
             }
 
-            var invoiceFileResult = new FindByUsernameResponse();
+            FindByUsernameResponse invoiceFileResult;
             try
             {
                 invoiceFileResult = JsonConvert.DeserializeObject<FindByUsernameResponse>(responseContentText, _jsonConvertSettings);
@@ -376,7 +376,7 @@ namespace FatturaArubaLogic
                 }
             }
 
-            var invoiceFileResult = new FindByUsernameResponse();
+            FindByUsernameResponse invoiceFileResult;
             try
             {
                 invoiceFileResult = JsonConvert.DeserializeObject<FindByUsernameResponse>(responseContentText, _jsonConvertSettings);
@@ -554,10 +554,7 @@ namespace FatturaArubaLogic
                 }
             }
 
-            var notificationGetByResult = new NotificationGetByResult();
-
-            notificationGetByResult = JsonConvert.DeserializeObject<NotificationGetByResult>(responseContentText, _jsonConvertSettings);
-
+            var notificationGetByResult = JsonConvert.DeserializeObject<NotificationGetByResult>(responseContentText, _jsonConvertSettings);
             return notificationGetByResult;
         }
 

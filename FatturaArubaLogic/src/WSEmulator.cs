@@ -93,7 +93,7 @@ namespace FatturaArubaLogic
         {
             // The upper bound is exclusive, so idx stays within 0 to Count - 1.
             var idx = r.Next(0, Errors.Count);
-            return Errors.ToArray()[idx];
+            return Errors[idx];
         }
 
         /// <summary>
